@@ -197,7 +197,7 @@ namespace torneTec.SessionManagerGUI.Config
             bool success = false;
             try {
                 if (configFile.Exists) {
-                    configFile.CopyTo(location);
+                    configFile.CopyTo(location, true);
                 }
                 success = true;
             }
@@ -262,10 +262,12 @@ namespace torneTec.SessionManagerGUI.Config
             {
                 if (IsFileWithExtension(path, ".xml"))
                 {
+                    configFile = new FileInfo(path);
                     if (Save(out localMessage))
                     {
                         success = true;
                     }
+                    configFile = new FileInfo(configFilePath);
                 }
                 else
                 {
