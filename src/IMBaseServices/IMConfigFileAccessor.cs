@@ -213,14 +213,14 @@ namespace torneTec.SessionManagerGUI.Config
 
         private bool IsFileWithExtension(string path, string ext)
         {
-            bool filePath = false;
+            bool hasExtension = false;
             if (!string.IsNullOrWhiteSpace(path) &&
                 new FileInfo(path).Extension.Equals(ext, StringComparison.InvariantCultureIgnoreCase))
             {
-                filePath = true;
+                hasExtension = true;
             }
 
-            return filePath;
+            return hasExtension;
         }
 
         /// <summary>
