@@ -76,11 +76,9 @@ namespace torneTec.SessionManagerGUI.Dongles
         {
             try
             {
-                Wibukey newWibuKey = new WibukeyClass();
-                newWibuKey.WkBoxSimUsed = false;
-                newWibuKey.UsedSubsystem.MoveType = WibuSubsystemMoveType;
-
-                Wibukey wk = newWibuKey;
+                Wibukey wk = new WibukeyClass();
+                wk.WkBoxSimUsed = false;
+                wk.UsedSubsystem.MoveType = WibuSubsystemMoveType;
 
                 wk.UsedSubsystem.MoveFirst();
 
